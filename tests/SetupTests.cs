@@ -20,6 +20,7 @@ public class SetupTests
         return status.Text;
     }
     string Extensions => Path.Combine(config, "Adobe", "CEP", "extensions");
+    string Manifest => Path.Combine(Extensions, "com.calriria.izorganizepro", "CSXS", "manifest.xml");
 
     [Fact]
     public void OpensReadyAndCancelCloses()
@@ -44,11 +45,11 @@ public class SetupTests
     {
         var form = Open();
         Assert.Equal("You’re ready to edit.", Install(form, () => { form.Close(); Assert.True(form.Visible); }));
-        Assert.Contains("ExtensionBundleVersion=\"1.9.9\"", File.ReadAllText(Path.Combine(Extensions, "com.calriria.izorganizepro", "CSXS", "manifest.xml")));
+        Assert.Contains("ExtensionBundleVersion=\"1.9.9\"", File.ReadAllText(Manifest));
         ((Button)Find(form, "Finish")).PerformClick(); Application.DoEvents(); Assert.False(form.Visible);
         Assert.Equal("You’re ready to edit.", Install(Open()));
         Assert.Single(Directory.GetDirectories(Path.GetDirectoryName(Extensions), "IZOrganize-backup-*"));
-        Assert.True(File.Exists(Path.Combine(Extensions, "com.calriria.izorganizepro", "CSXS", "manifest.xml")));
+        Assert.True(File.Exists(Manifest));
     }
 
     [Theory, InlineData("Adobe Premiere Pro"), InlineData("IZ Organize Desktop")]
