@@ -65,7 +65,7 @@ internal partial class IZSetup : Form
                     process.Start(); process.BeginOutputReadLine(); process.BeginErrorReadLine(); process.WaitForExit();
                     if (process.ExitCode != 0) throw new Exception(String.IsNullOrWhiteSpace(error) ? "Installation did not complete. Please retry." : error);
                 }
-                Report("Verifying installation…", "Checking the plugin identity and installed version."); string extension = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Adobe", "CEP", "extensions", "com.calriria.izorganizepro", "CSXS", "manifest.xml"); var manifest = new System.Xml.XmlDocument(); manifest.Load(extension); if (manifest.DocumentElement.GetAttribute("ExtensionBundleId") != "com.calriria.izorganizepro" || manifest.DocumentElement.GetAttribute("ExtensionBundleVersion") != Version) throw new Exception("Installed plugin verification failed.");
+                Report("Verifying installation…", "Checking the plugin identity and installed version."); string manifestPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Adobe", "CEP", "extensions", "com.calriria.izorganizepro", "CSXS", "manifest.xml"); var manifest = new System.Xml.XmlDocument(); manifest.Load(manifestPath); if (manifest.DocumentElement.GetAttribute("ExtensionBundleId") != "com.calriria.izorganizepro" || manifest.DocumentElement.GetAttribute("ExtensionBundleVersion") != Version) throw new Exception("Installed plugin verification failed.");
                 BeginInvoke(new Action(() => Complete()));
             }
             catch (Exception error)
