@@ -23,7 +23,7 @@ internal partial class IZSetup : Form
     Icon=Icon.ExtractAssociatedIcon(Application.ExecutablePath);
     Text="IZ Organize Pro · Setup";ClientSize=new Size(740,510);BackColor=bg;ForeColor=Color.White;
     FormBorderStyle=FormBorderStyle.FixedSingle;MaximizeBox=false;StartPosition=FormStartPosition.CenterScreen;AutoScaleMode=AutoScaleMode.Dpi;
-    var brand=new Panel{Location=new Point(32,30),Size=new Size(56,56),BackColor=bg,BorderStyle=BorderStyle.FixedSingle};var izText=new System.Windows.Forms.Label{Text="IZ",Dock=DockStyle.Fill,TextAlign=ContentAlignment.MiddleCenter,Font=new Font("Segoe UI",23,FontStyle.Bold),ForeColor=Color.White};brand.Controls.Add(izText);Controls.Add(brand);
+    var brand=new Panel{Location=new Point(32,30),Size=new Size(56,56),BackColor=bg,BorderStyle=BorderStyle.FixedSingle};brand.Controls.Add(new System.Windows.Forms.Label{Text="IZ",Dock=DockStyle.Fill,TextAlign=ContentAlignment.MiddleCenter,Font=new Font("Segoe UI",23,FontStyle.Bold),ForeColor=Color.White});Controls.Add(brand);
     TextAt("IZ Organize",104,28,208,40,24,Color.White,true);TextAt("Pro",313,28,85,40,24,gold,true);TextAt("DESKTOP COMPANION + PREMIERE PANEL  /  SETUP "+Version,106,72,500,20,8,muted);
     Controls.Add(new Panel{Location=new Point(32,109),Size=new Size(676,1),BackColor=Color.FromArgb(45,45,45)});TextAt("Less sorting. More editing.",32,134,650,40,21,Color.White,true);TextAt("Project folders, folder watching, and your Premiere workspace.",33,179,650,24,11,muted);
     var scope=new Panel{Location=new Point(32,222),Size=new Size(676,89),BackColor=Color.FromArgb(16,16,16),BorderStyle=BorderStyle.FixedSingle};Controls.Add(scope);
@@ -45,7 +45,7 @@ internal partial class IZSetup : Form
         if (working) return;
         if(Process.GetProcessesByName("Adobe Premiere Pro").Length>0 || Process.GetProcessesByName("IZ Organize Desktop").Length>0){status.Text="Close Premiere and Desktop to continue";detail.Text="Save your project and close Premiere and IZ Organize Desktop, then install again.";return;}
         working = true; install.Enabled = false; close.Enabled = false; track.Running=true; status.Text = "Preparing installation…"; detail.Text="Unpacking the plugin files.";
-        Task.Factory.StartNew(new Action(() =>
+        Task.Factory.StartNew(() =>
         {
             string workDirectory = null;
             try
@@ -79,7 +79,7 @@ internal partial class IZSetup : Form
                     try { var fullPath = Path.GetFullPath(workDirectory); var root = Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar; if (fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase) && Path.GetFileName(fullPath).StartsWith("IZOrganize-Setup-", StringComparison.Ordinal)) Directory.Delete(fullPath, true); } catch {}
                 }
             }
-        }));
+        });
     }
 
     private void Complete()
